@@ -1,0 +1,9 @@
+namespace FenteRo
+{
+  public class SelectDBParameters
+  {
+    public string objectname;
+    public string fieldlist;
+    public string where;
+  }
+}
