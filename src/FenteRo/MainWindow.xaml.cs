@@ -396,7 +396,7 @@ namespace FenteRo
         {
             List<byte> In = new List<byte>();
             byte[] outData = null;
-            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_GET_OBJECT_GROUP_ID_LIST, In.ToArray(), out outData, 1024 * 1024) == false)
+            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_GET_OBJECT_GROUP_LIST, In.ToArray(), out outData, 1024 * 1024) == false)
             {
                 return null;
             }
@@ -408,7 +408,7 @@ namespace FenteRo
         {
             List<byte> In = new List<byte>();
             byte[] outData = null;
-            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_GET_OBJECT_ID_LIST, In.ToArray(), out outData, 1024 * 1024) == false)
+            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_GET_OBJECT_LIST, In.ToArray(), out outData, 1024 * 1024) == false)
             {
                 return null;
             }
@@ -419,7 +419,7 @@ namespace FenteRo
         {
             List<byte> In = new List<byte>();
             byte[] outData = null;
-            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_GET_DEVICE_ID_LIST, In.ToArray(), out outData, 1024 * 1024) == false)
+            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_GET_DEVICE_LIST, In.ToArray(), out outData, 1024 * 1024) == false)
             {
                 return null;
             }
@@ -434,7 +434,7 @@ namespace FenteRo
 
             byte[] outData = null;
 
-            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.SERVER_IO_DB_SELECT_REQUEST, Encoding.UTF8.GetBytes(strParam), out outData, 1024 * 1024) == false)
+            if (_mscService.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_SELECT_DB_OBJECT, Encoding.UTF8.GetBytes(strParam), out outData, 1024 * 1024) == false)
             {
                 return null;
             }
@@ -834,6 +834,7 @@ namespace FenteRo
                 node.Id = Convert.ToInt32(devXml.ElementValueByNameAttribute("ID"));
                 node.Info = xdoc;
                 node.IsChecked = bSelected;
+                node.IsObject = true;
                 node.Parent.Add(devNode);
 
                 devNode.Children.Add(node);

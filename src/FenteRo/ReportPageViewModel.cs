@@ -9,11 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-using Mi;
-using MSPrinter;
-
 using Mirevel.Pcn;
-using Mirevel.Pcn.Printer;
 
 namespace FenteRo
 {
@@ -1526,6 +1522,7 @@ namespace FenteRo
                     _reports[_selectedReport].TemplateIndex = nSaveTemplateIndex;
                     OnPropertyChanged("IsObjectMultiSelection");
                     OnPropertyChanged("ObjectSelectionType");
+                    OnPropertyChanged("ReportTitle");
                     OnPropertyChanged("IsPeriodTypeEnabled");
                     OnPropertyChanged("IsSelectedAllParameters");
                     OnPropertyChanged("IsSelectedAllEvents");

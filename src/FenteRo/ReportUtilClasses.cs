@@ -106,13 +106,6 @@ namespace FenteRo
     }
 
 
-    class HederGroupItem
-    {
-        public String _name;
-        public RectangleF _rect;
-        public System.Drawing.Color _color;
-    }
-
     //
     // Обертка для показа на родительском окне
     //

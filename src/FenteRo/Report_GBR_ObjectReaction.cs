@@ -110,7 +110,7 @@ namespace FenteRo
                     TimeSpan arriveSpan = eventList[0].ReceiveDateTime - createDateTime;
                     arriveDuration = arriveSpan.ToString("c");
                     // The lookup key packs type and subtype, e.g. Typ 3 and SubTyp 5 give 0x30005.
-                    GetEventName(eventTypes, (eventList[0].Typ * 0x10000) + eventList[0].SubTyp, ref eventGroup, ref eventName);
+                    GetEventName(eventTypes, ((int)(eventList[0].Typ) * 0x10000) + eventList[0].SubTyp, ref eventGroup, ref eventName);
                     eventTypeName = eventName;
                     if (eventList[0].Data.Length != 0)
                     {
@@ -138,7 +138,7 @@ namespace FenteRo
                         actionComment = dataParts[1];
                     }
                     info = eventList[i].Info;
-                    GetEventName(eventTypes, (eventList[i].Typ * 0x10000) + eventList[i].SubTyp, ref eventGroup, ref eventName);
+                    GetEventName(eventTypes, ((int)(eventList[i].Typ) * 0x10000) + eventList[i].SubTyp, ref eventGroup, ref eventName);
                     actionName = eventName;
                     actionTime = eventList[i].ReceiveDateTime.ToString("dd.MM.yyyy HH:mm:ss");
                     // Reaction time counts from the alarm's receive time, e.g. alarm received at
@@ -197,7 +197,7 @@ namespace FenteRo
                 }
                 // These codes are alarm events that can start a list; the second group holds team
                 // actions.
-                switch ((currentEvent.Typ * 0x10000) + currentEvent.SubTyp)
+                switch (((int)(currentEvent.Typ) * 0x10000) + currentEvent.SubTyp)
                 {
                     case 0x2002b:
                     case 0x2002c:

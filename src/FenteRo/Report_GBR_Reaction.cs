@@ -63,7 +63,7 @@ namespace FenteRo
                 }
                 // Type and subtype are packed into one code. For example, Typ 2 and SubTyp 27 give
                 // 2*65536+27 = 131099, the code listed as "Свободен" in the constructor.
-                GetEventName(evt.Typ * 65536 + evt.SubTyp, ref strUserEventName, ref strUserEventData);
+                GetEventName((int)(evt.Typ) * 65536 + evt.SubTyp, ref strUserEventName, ref strUserEventData);
                 String strObjectName = propertyObject.GetObjectNameByID(nObjectId);
                 DateTime dtCreate = (DateTime)evt.CreateDateTime;
                 // The delivery time is receipt minus creation. Created at 10:00:00 and received at

@@ -36,12 +36,12 @@ namespace FenteRo
 
 		public override bool OnDoReport(ReportPageViewModel propertyObject, bool bPreview, ref FastReport.Report fastReport, ref DataTable dataTable)
 		{
-			if (propertyObject.GetReportPeriodType() != ReportViewModel.PERIOD_TYPE.CURRENT)
+			if (propertyObject.GetReportPeriodType() != ReportPageViewModel.ReportPeriodType.Current)
 			{
 				// Rows are ordered by object and time so consecutive rows of one object can be
 				// grouped. Subtypes 13 and 31 map to "on guard", 14 and 25 to "off guard"; any
 				// other subtype would produce a row with an empty state.
-				var stream = propertyObject._serviceHelper.GetEventsByFilter(propertyObject.GetWhereString(true, false, false) + " AND object_id > 0 AND event_type=3 AND event_subtype IN (13,14,25,31) ORDER BY object_id, event_create_time");
+				var stream = propertyObject._serviceHelper.GetEventsByFilter(propertyObject.GetWhereString(true, false, false, "") + " AND object_id > 0 AND event_type=3 AND event_subtype IN (13,14,25,31) ORDER BY object_id, event_create_time");
 				if (stream == null)
 					return false;
 

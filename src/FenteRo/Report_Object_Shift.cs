@@ -61,7 +61,7 @@ namespace FenteRo
 
                 // Type and subtype are packed into one key, the type in the high 16 bits; type 2,
                 // subtype 5 gives 131077.
-                GetEventName(eventData.Typ * 65536 + eventData.SubTyp, ref eventName, ref eventSubName);
+                GetEventName((int)(eventData.Typ) * 65536 + eventData.SubTyp, ref eventName, ref eventSubName);
 
                 // Sensor names are looked up only for a real object id and a non-negative sensor
                 // number.

@@ -6,17 +6,10 @@ using System.Windows;
 using System.Data;
 using System.Collections.ObjectModel;
 using SharpLib;
-using SharpLib.Msrj;
-using SharpLib.Scheduler;
 using SharpUtils;
-using SharpUtils.Utils;
-using SharpReport;
-using SharpReport.Reports;
-using Xaml.Core;
 using FastReport;
 using FastReport.Table;
 using Mirevel.Pcn;
-using Mirevel.Pcn.Msrj;
 
 namespace FenteRo
 {

@@ -147,11 +147,11 @@ namespace FenteRo
 
 		public override bool OnDoReport(ReportPageViewModel propertyObject, bool bPreview, ref FastReport.Report fastReport, ref DataTable dataTable)
 		{
-			if (propertyObject.GetReportPeriodType() != ReportViewModel.PERIOD_TYPE.CURRENT)
+			if (propertyObject.GetReportPeriodType() != ReportPageViewModel.ReportPeriodType.Current)
 			{
 				// Ordering by object then time is required: an interval is closed by the next
 				// change for the same object, and an object change flushes any open intervals.
-				var stream = propertyObject._serviceHelper.GetEventsByFilter(propertyObject.GetWhereString(true, false, false) + " AND event_type=2 AND event_subtype IN (23,24,34,35) ORDER BY object_id, event_time");
+				var stream = propertyObject._serviceHelper.GetEventsByFilter(propertyObject.GetWhereString(true, false, false, "") + " AND event_type=2 AND event_subtype IN (23,24,34,35) ORDER BY object_id, event_time");
 				if (stream == null)
 					return false;
 

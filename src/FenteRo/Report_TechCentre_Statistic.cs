@@ -6,9 +6,7 @@ using System.Data;
 using System.Data.SqlTypes;
 using Newtonsoft.Json.Linq;
 using Mirevel.Pcn;
-using Mirevel.Pcn.Serializable;
 using FastReport;
-using PregnantOctoFortnight;
 
 namespace FenteRo
 {

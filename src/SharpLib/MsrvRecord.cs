@@ -41,19 +41,19 @@ namespace SharpLib
         public bool Valid
         {
             get { return (Value.GetBit(0)); }
-            set { Value.SetBit(0, value); return; }
+            set { Value = Value.SetBit(0, value); return; }
         }
 
         public bool Motion
         {
             get { return (Value.GetBit(1)); }
-            set { Value.SetBit(1, value); return; }
+            set { Value = Value.SetBit(1, value); return; }
         }
 
         public bool Detect
         {
             get { return (Value.GetBit(2)); }
-            set { Value.SetBit(2, value); return; }
+            set { Value = Value.SetBit(2, value); return; }
         }
 
         public MsrvRecordGpsTrackInfo()

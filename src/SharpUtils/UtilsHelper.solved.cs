@@ -18,28 +18,34 @@ using Mirevel.Pcn;
 
 namespace SharpUtils
 {
-  internal class UtilsHelper
+  internal static class UtilsHelper
   {
+    static UtilsHelper()
+    {
+      // Code page 1251 (GetEventDataAsString) needs the code-pages provider on .NET.
+      Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+    }
+
     /// <summary>
     /// Cuts the array into chunks of Marshal.SizeOf(T) bytes and converts each one at its offset.
     /// Trailing bytes that don't fill a chunk are dropped, so 10 bytes read as int give two items,
     /// from offsets 0 and 4.
     /// </summary>
-    public static List<T> ToListOf<T>(byte[] array, Func<byte[], int, T> bitConverter)
+    public static List<T> ToListOf<T>(this byte[] array, Func<byte[], int, T> bitConverter)
     {
       var size = Marshal.SizeOf(typeof(T));
       return (Enumerable.Range(0, array.Length / size).Select(i => bitConverter(array, i * size))).ToList();
     }
 
     
-    public static string ElementValueByNameAttribute(XContainer container, string name)
+    public static string ElementValueByNameAttribute(this XContainer container, string name)
     {
       // Throws if no var element has the name. It also throws if a var element without a name
       // attribute comes before the match.
       return (container.Elements("var").First(x => x.Attribute("name").Value == name).Value);
     }
 
-    public static void Sort<T>(ObservableCollection<T> collection) where T : IComparable
+    public static void Sort<T>(this ObservableCollection<T> collection) where T : IComparable
     {
       var sorted = collection.OrderBy(x => x).ToList();
       // Each item is moved into its place rather than cleared and re-added, so the collection
@@ -58,7 +64,7 @@ namespace SharpUtils
         .ToArray();
     }
 
-    public static string HexStringToDateTimeString(string hex)
+    public static string HexStringToDateTimeString(this string hex)
     {
       var val = HexStringToByteArray(hex);
       // Returns an empty string unless exactly eight bytes decode. The year is byte 5 plus 256
@@ -67,7 +73,7 @@ namespace SharpUtils
       return string.Format("{0:00}.{1:00}.{2:0000} {3:00}:{4:00}:{5:00}", val[3], val[4], val[5] + (val[6] * 256), val[2], val[1], val[0]);
     }
 
-    public static DateTime HexStringToDateTime(string hex)
+    public static DateTime HexStringToDateTime(this string hex)
     {
       var val = HexStringToByteArray(hex);
       // A wrong length yields the current time instead of failing. Out-of-range fields still make
@@ -77,14 +83,14 @@ namespace SharpUtils
     }
     
 
-    public static string GetDictionaryValue(Dictionary<string, string> dict, string name)
+    public static string GetDictionaryValue(this Dictionary<string, string> dict, string name)
     {
       if (!dict.ContainsKey(name))
         return "";
       return dict[name];
     }
 
-    public static int GetDictionaryValueAsInt(Dictionary<string, string> dict, string name)
+    public static int GetDictionaryValueAsInt(this Dictionary<string, string> dict, string name)
     {
       var i = 0;
       // Any failure yields 0. This covers a missing key (which parses an empty string),
@@ -99,7 +105,7 @@ namespace SharpUtils
       return i;
     }
 
-    public static string GetEventDataAsString(AlmeviaDataEvent eventData)
+    public static string GetEventDataAsString(this AlmeviaDataEvent eventData)
     {
       var s = "";
       if (eventData.Typ == EventTyp.Information)
@@ -151,6 +157,31 @@ namespace SharpUtils
         s = s.TrimEnd('\x0000');
       }
       return s;
+    }
+
+    /// <summary>
+    /// Keeps the first item for each key, in the original order.
+    /// </summary>
+    public static IEnumerable<T> DistinctByEx<T, K>(this IEnumerable<T> source, Func<T, K> keySelector)
+    {
+      var keys = new HashSet<K>();
+      foreach (var item in source)
+      {
+        if (keys.Add(keySelector(item)))
+          yield return item;
+      }
+    }
+
+    /// <summary>
+    /// Removes every trailing repeat of trimString: "ab\0\0".TrimEnd("\0") gives "ab".
+    /// </summary>
+    public static string TrimEnd(this string value, string trimString)
+    {
+      if (string.IsNullOrEmpty(trimString)) return value;
+      var end = value.Length;
+      while (end >= trimString.Length && string.CompareOrdinal(value, end - trimString.Length, trimString, 0, trimString.Length) == 0)
+        end -= trimString.Length;
+      return value.Substring(0, end);
     }
 
     public static string RemoveTroublesomeCharacters(string inString)

@@ -98,7 +98,10 @@ namespace Mirevel.Pcn
         AcceptGuardOff,
         CommandComplete,
         EventAlarmLink,
-        NormalLink
+        NormalLink,
+        IOError_Add,
+        IOError_Delete,
+        IOError_AddContinue
     }
 
     public enum EventInformation
