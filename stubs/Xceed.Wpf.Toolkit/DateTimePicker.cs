@@ -1,6 +1,7 @@
 // Stand-in for Xceed.Wpf.Toolkit.DateTimePicker (the toolkit is not served here).
 // A plain control: a text box that shows and edits Value as a date and time.
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -30,6 +31,7 @@ namespace Xceed.Wpf.Toolkit
                 RelativeSource = RelativeSource.TemplatedParent,
                 Mode = BindingMode.TwoWay,
                 StringFormat = "dd.MM.yyyy HH:mm:ss",
+                ConverterCulture = CultureInfo.GetCultureInfo("ru-RU"),
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
             });
             Template = new ControlTemplate(typeof(DateTimePicker)) { VisualTree = box };
