@@ -682,7 +682,8 @@ public abstract class ReportViewModel : ViewModelBase
 		// Создание документа
 		XDocument doc = new XDocument(
 			new XElement("template",
-				new XAttribute("name", _templates[nIndex].Text),
+				// The list text carries the saved-objects tag, which LoadTemplateList adds again.
+				new XAttribute("name", _templates[nIndex].Text.Replace(" [+ выбранные объекты]", "")),
 				new XAttribute("saveobjects", localSaveObjects),
 				new XElement("comment", _comment),
 

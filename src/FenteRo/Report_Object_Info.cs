@@ -235,10 +235,11 @@ namespace FenteRo
                 ObservableCollection<ListNode> ltObjectClients = new ObservableCollection<ListNode>();
                 propertyObject._serviceHelper.BuildObjectClientList(node.Id, ref ltObjectClients);
 
-                // Unticked sections still query their lists but then empty them. Their tables end
-                // up with no rows, while the bands stay bound to them.
+                // Unticked sections still query their lists but then drop them (a new empty list,
+                // since the query may hand back the cached one). Their tables end up with no rows,
+                // while the bands stay bound to them.
                 if (!_fields[0].IsSelected)
-                    ltObjectClients.Clear();
+                    ltObjectClients = new ObservableCollection<ListNode>();
 
                 foreach (ListNode itemClient in ltObjectClients)
                 {
@@ -258,7 +259,7 @@ namespace FenteRo
                 propertyObject._serviceHelper.BuildObjectSensorList(node.Id, ref ltObjectSensors);
 
                 if (!_fields[1].IsSelected)
-                    ltObjectSensors.Clear();
+                    ltObjectSensors = new ObservableCollection<ListNode>();
 
                 foreach (ListNode itemSensor in ltObjectSensors)
                 {
@@ -287,7 +288,7 @@ namespace FenteRo
                 propertyObject._serviceHelper.BuildObjectScheduleList(node.Id, ref ltObjectSchedules);
 
                 if (!_fields[2].IsSelected)
-                    ltObjectSchedules.Clear();
+                    ltObjectSchedules = new ObservableCollection<ListNode>();
 
                 foreach (ListNode itemSchedule in ltObjectSchedules)
                 {

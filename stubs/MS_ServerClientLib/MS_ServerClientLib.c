@@ -6,7 +6,7 @@
  *        (Windows x64: cl /LD /utf-8 MS_ServerClientLib.c)
  * Data folder: environment variable MS_SERVERCLIENTLIB_DATA, else the first line of
  * MS_ServerClientLib.cfg beside the library. Files: <code>_<id>.xml for int32 id requests,
- * 20.xml, 24.bin, 500_<objectname>.json; the id lists 0, 1 and 14 list the ids of the
+ * 20.xml, 24.bin, 500_<first word of objectname>.json; the id lists 0, 1 and 14 list the ids of the
  * 2_<id>.xml, 5_<id>.xml and 15_<id>.xml files. Where-strings are not evaluated.
  */
 #define _GNU_SOURCE
@@ -165,7 +165,9 @@ static int ReplyDbSelect(Client *client, const char *in, int inSize, char *out, 
     p = strstr(request, "\"objectname\":\"");
     if (p != NULL)
     {
-        for (p += 14; *p != 0 && *p != '"' && length < (int)sizeof(name) - 1; p++)
+        // The object name may be a whole FROM clause ("ServiceOrder so LEFT JOIN ..."): its
+        // first word names the file.
+        for (p += 14; *p != 0 && *p != '"' && *p != ' ' && length < (int)sizeof(name) - 1; p++)
         {
             if (*p == '\\' && p[1] != 0) { p++; }
             name[length++] = *p;
