@@ -1,9 +1,11 @@
-// About window (MainWindow toolbar): program name and version from SharpLib.Program.
 using System.Windows;
 using SharpLib;
 
 namespace FenteRo
 {
+    /// <summary>
+    /// Interaction logic for AboutDialog.xaml
+    /// </summary>
     public partial class AboutDialog : Window
     {
         public AboutDialog()

@@ -1,4 +1,3 @@
-// Connection dialog (MainWindow.CreateConnection): host, port and user bound to _view; the password stays in the PasswordBox.
 using System.Windows;
 using SharpUtils;
 
@@ -41,6 +40,9 @@ namespace FenteRo
         }
     }
 
+    /// <summary>
+    /// Interaction logic for ConnectDialog.xaml
+    /// </summary>
     public partial class ConnectDialog : Window
     {
         public ConnectViewModel _view;

@@ -1,8 +1,10 @@
-// Parameter dialog of the Event page (PageEvent.DoReport by id): ParameterDialog plus filter type and event list.
 using System.Windows;
 
 namespace FenteRo
 {
+    /// <summary>
+    /// Interaction logic for ExParameterDialog.xaml
+    /// </summary>
     public partial class ExParameterDialog : Window
     {
         public ExParameterDialog()

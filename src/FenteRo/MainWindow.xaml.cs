@@ -1462,12 +1462,13 @@ namespace FenteRo
             // The first library file matching MS_ServerClientLib*.dll in the executable's folder
             // is used. When several match, the choice follows Directory.GetFiles order.
             string[] opcDllFiles = System.IO.Directory.GetFiles(exeDir, "MS_ServerClientLib*.dll");
+            // Created first, so that without a library the watchdog and the exit find a closed link.
+            _mscService = new ProtoMscLib(false);
             if (opcDllFiles.Length == 0)
             {
                 System.Windows.MessageBox.Show("Файл клиентской библиотеки не обнаружен", "Ошибка");
                 return false;
             }
-            _mscService = new ProtoMscLib(false);
             _mscService.DllPath = opcDllFiles[0];
             _mscService.CliTyp = 12;
             return true;
@@ -1547,7 +1548,7 @@ namespace FenteRo
             dtConnection.Tick += dtConnection_Tick;
             dtConnection.Start();
         }
-        ~MainWindow()
+        private void Window_Closed(object sender, EventArgs e)
         {
             if (_mscService.IsOpened)
                 _mscService.Close();
@@ -1608,6 +1609,7 @@ namespace FenteRo
         /// </summary>
         public void CreatePageList()
         {
+            _pageList.Clear();
             PageObject pageObject = new PageObject(this);
             PageDevice pageDevice = new PageDevice(this);
             PageUser pageUser = new PageUser(this);
@@ -1659,6 +1661,9 @@ namespace FenteRo
                     {
                         p.Initialize();
                         p.GetViewModel().IsModalMode = true;
+                        // The report is selected first: selecting it rebuilds the period list,
+                        // which would replace the times given below.
+                        p.GetViewModel().SelectReportById(reportNodes[1], "");
                         if (strStartTime.Length > 0)
                         {
                             // Times on the command line must be exactly "yyyy-MM-dd HH:mm:ss". Any
@@ -1721,7 +1726,7 @@ namespace FenteRo
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            InitConfiguration();
+            bool bLibrary = InitConfiguration();
 
             // The toolbar's overflow area and panel margin are hidden through template part names,
             // if the template has them.
@@ -1909,6 +1914,14 @@ namespace FenteRo
                 }
             }
 
+
+            // Without the client library only reportlist can run; the program ends.
+            if (!bLibrary)
+            {
+                this._isAskForClose = false;
+                this.Close();
+                return;
+            }
 
             if (strReport.Length > 0)
             {

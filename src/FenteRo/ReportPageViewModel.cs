@@ -1480,7 +1480,8 @@ namespace FenteRo
             }
             set
             {
-                if (_selectedReport != value)
+                // A negative index (the list's selection cleared) keeps the selected report.
+                if (_selectedReport != value && value >= 0)
                 {
                     // Запомним, был ли у отчета признак IsOnlyMobileObjects
                     bool bOldOnlyMobileObjects = _reports[_selectedReport].IsOnlyMobileObjects;

@@ -134,14 +134,14 @@ namespace FenteRo
                 // Values are added by position, so their order must match the column order of
                 // dataTable; negative device or loop numbers become empty cells.
                 dataTable.Rows.Add(
-                    msg.CreateDateTime.ToString("dd.MM.yyyy HH:mm:ss"),
-                    msg.ReceiveDateTime.ToString("dd.MM.yyyy HH:mm:ss"),
+                    msg.CreateDateTime,
+                    msg.ReceiveDateTime,
                     sEventDataText,
                     sOperator,
                     sPassword,
                     sType,
                     sSubType,
-                    propertyObject.GetObjectNumberByID(nObjId),
+                    propertyObject.GetObjectNumberByID(nObjId, objectTree),
                     propertyObject.GetObjectNameByID(nObjId, objectTree),
                     sAdress,
                     (nDeviceNumber >= 0) ? (int?)nDeviceNumber : null,

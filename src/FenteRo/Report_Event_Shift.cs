@@ -49,7 +49,7 @@ namespace FenteRo
 		/// same object. It adds at most one row, and it returns without adding one if the object
 		/// XML cannot be read or if the dispatch or arrival message is missing.
 		/// </summary>
-		public void BuildDataSetByEventList(ReportPageViewModel propertyObject, ObservableCollection<ReportEventViewModel> eventTypes, List<AlmeviaDataEvent> eventList, ref DataTable dataTable)
+		public void BuildDataSetByEventList(ReportPageViewModel propertyObject, ObservableCollection<ReportEventViewModel> eventTypes, List<AlmeviaDataEvent> eventList, ObservableCollection<TreeNode> objectTree, ref DataTable dataTable)
 		{
 			if (eventList.Count == 0) return;
 
@@ -79,15 +79,15 @@ namespace FenteRo
 			// incident is then skipped.
 			try
 			{
-				objXml = propertyObject.GetObjectXmlByID(eventList[0].ObjectId).Element("objectlist").Element("object");
+				objXml = propertyObject.GetObjectXmlByID(eventList[0].ObjectId, objectTree).Element("objectlist").Element("object");
 			}
 			catch { }
 			if (objXml == null) return;
 			string strSettings = objXml.ElementValueByNameAttribute("Settings");
 			int almeviaType = (int)Convert.ToUInt32(objXml.ElementValueByNameAttribute("Type"));
-			objectName_ = propertyObject.GetObjectNameByID(eventList[0].ObjectId);
+			objectName_ = propertyObject.GetObjectNameByID(eventList[0].ObjectId, objectTree);
 			objectGroup_ = propertyObject.GetObjectGroupNameByObjectID(eventList[0].ObjectId);
-			objectNum_ = propertyObject.GetObjectNumberByID(eventList[0].ObjectId);
+			objectNum_ = propertyObject.GetObjectNumberByID(eventList[0].ObjectId, objectTree);
 			objectType_ = propertyObject.GetObjectTypeName(almeviaType);
 			strDateTimeCreate = t0.ToString("dd.MM.yyyy HH:mm:ss");
 			strDateTimeReceive = eventList[0].ReceiveDateTime.ToString("dd.MM.yyyy HH:mm:ss");
@@ -187,6 +187,11 @@ namespace FenteRo
 			ObservableCollection<ReportEventViewModel> eventTypes = new ObservableCollection<ReportEventViewModel>();
 			propertyObject._serviceHelper.BuildEventTypeList(ref eventTypes);
 
+			// The object tree is built here, since the page's tree may be filtered or hold devices.
+			ObservableCollection<TreeNode> objectTree = new ObservableCollection<TreeNode>();
+			ObservableCollection<ListNode> objectList = new ObservableCollection<ListNode>();
+			propertyObject._serviceHelper.BuildObjectTree(objectList, false, false, "", ref objectTree);
+
 			AlmeviaDataEvent ev = new AlmeviaDataEvent();
 			AlmeviaDataEvent evPrev = new AlmeviaDataEvent();
 			List<AlmeviaDataEvent> evList = new List<AlmeviaDataEvent>();   //фильтрованный список событий
@@ -207,7 +212,7 @@ namespace FenteRo
 					{
 						TimeSpan timeInterval = evList[1].CreateDateTime - evList[0].CreateDateTime;
 						if (timeInterval.TotalMinutes < 20)
-							BuildDataSetByEventList(propertyObject, eventTypes, evList, ref dataTable);
+							BuildDataSetByEventList(propertyObject, eventTypes, evList, objectTree, ref dataTable);
 					}
 					evList.Clear();			//сбрасываем список событий
 				}
@@ -231,7 +236,7 @@ namespace FenteRo
 						{
 							TimeSpan timeInterval = evList[1].CreateDateTime - evList[0].CreateDateTime;
 							if (timeInterval.TotalMinutes < 20)
-								BuildDataSetByEventList(propertyObject, eventTypes, evList, ref dataTable);
+								BuildDataSetByEventList(propertyObject, eventTypes, evList, objectTree, ref dataTable);
 							evList.Clear();			//сбрасываем список событий
 						}
 						else if (evList.Count == 0)
@@ -263,7 +268,7 @@ namespace FenteRo
 			{
 				TimeSpan timeInterval = evList[1].CreateDateTime - evList[0].CreateDateTime;
 				if (timeInterval.TotalMinutes < 20)
-					BuildDataSetByEventList(propertyObject, eventTypes, evList, ref dataTable);
+					BuildDataSetByEventList(propertyObject, eventTypes, evList, objectTree, ref dataTable);
 			}
 			propertyObject.NumOfIOErrorsReport();
 			return true;

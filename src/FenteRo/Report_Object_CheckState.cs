@@ -152,9 +152,7 @@ namespace FenteRo
             // Сначала собираем информацию о времени взятия/снятия под охрану
             AlmeviaDataEvent almeviaDataEvent = new AlmeviaDataEvent();
             AlmeviaDataEvent almeviaDataEvent_last = new AlmeviaDataEvent();
-            // dtStartGuard and nLastEvent are not reset when the object changes. The next site
-            // inherits the previous site's last disarm time and state until it has an arm or
-            // disarm event of its own.
+            // dtStartGuard and nLastEvent start again from the period start for each object.
             DateTime        dtStartGuard = dtStart;
             int             nLastEvent  = -1;
             ObjectInfo      objectInfo  = null;
@@ -192,6 +190,8 @@ namespace FenteRo
                     }
 
                     objectInfo = new ObjectInfo();
+                    dtStartGuard = dtStart;
+                    nLastEvent = -1;
                     XDocument xml = null;
                     // Получаем конфигурацию объекта и определяем его тип
                     xml = propertyObject.GetObjectXmlByID(nObjID);
@@ -320,6 +320,7 @@ namespace FenteRo
                     }
 
                     nTestLastEvent = -1;
+                    testEvent = null;
                 }
 
                 strObjectStatus = "";
@@ -371,8 +372,8 @@ namespace FenteRo
                     if (ii != null)
                     {                        
                         // The row takes the time of the last request when there is one, so the
-                        // result is put on the day of the request. testEvent is never cleared, and
-                        // it can come from an earlier site.
+                        // result is put on the day of the request. testEvent is cleared when the
+                        // object changes.
                         ii.InsertState(testEvent != null ? testEvent.CreateDateTime : almeviaTestEvent.CreateDateTime, strObjectStatus,
                             testEvent != null ? testEvent.SensorNumber : almeviaTestEvent.SensorNumber);
                     }

@@ -203,7 +203,7 @@ namespace FenteRo
                                                  ev.ReceiveDateTime.ToString("dd.MM.yyyy HH:mm:ss"),
                                                  "Выполнено",
                                                  propertyObject.GetObjectNameByID(objectId,objectTree),
-                                                 propertyObject.GetObjectNumberByID(objectId)});
+                                                 propertyObject.GetObjectNumberByID(objectId, objectTree)});
             }
             return true;
         }

@@ -1,4 +1,3 @@
-// Growable byte buffer; Add appends, Get reads on from Offset.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-// Value conversions.
 namespace SharpLib
 {
     public static class Conv

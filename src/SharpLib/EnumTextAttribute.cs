@@ -1,4 +1,3 @@
-// Display text of an enum field.
 using System;
 
 namespace SharpLib
@@ -6,11 +5,8 @@ namespace SharpLib
     [AttributeUsage(AttributeTargets.Field)]
     public class EnumTextAttribute : Attribute
     {
-        public string Text { get; }
-
         public EnumTextAttribute(string text)
         {
-            Text = text;
         }
     }
 }

@@ -1,4 +1,3 @@
-// Byte array readers and writers at an offset, and code page 1251 text.
 using System;
 using System.Buffers.Binary;
 using System.Text;
@@ -7,13 +6,10 @@ namespace SharpLib
 {
     public static class ExtensionBuffer
     {
-        // Серверный текст: кодовая страница 1251, байт на символ
-        internal static readonly Encoding Win1251 = GetWin1251();
-
-        private static Encoding GetWin1251()
+        // Серверный текст: кодовая страница 1251, байт на символ (провайдер регистрирует Program.InitFields)
+        internal static Encoding Win1251
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-            return Encoding.GetEncoding(1251);
+            get { return Encoding.GetEncoding(1251); }
         }
 
         public static ushort GetByte16Ex(this byte[] buffer, int offset, Endianess endian)

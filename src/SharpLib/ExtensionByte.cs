@@ -1,4 +1,3 @@
-// Bit access on a byte.
 namespace SharpLib
 {
     public static class ExtensionByte

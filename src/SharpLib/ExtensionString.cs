@@ -1,4 +1,3 @@
-// String conversions.
 using System.Globalization;
 
 namespace SharpLib

@@ -1,4 +1,3 @@
-// File system helpers.
 using System.IO;
 
 namespace SharpLib

@@ -1,18 +1,9 @@
-// Base of the links (ProtoMscLib); Open/Close keep the LinkState around OnOpen/OnClose.
-using System;
-
 namespace SharpLib
 {
     public abstract class LinkBase
     {
-        private readonly ModuleTyp _typ;
         private readonly string _modName;
         private LinkState _state;
-
-        public ModuleTyp Typ
-        {
-            get { return _typ; }
-        }
 
         public string ModName
         {
@@ -28,7 +19,6 @@ namespace SharpLib
 
         protected LinkBase(ModuleTyp typ, string modName)
         {
-            _typ = typ;
             _modName = modName;
             _state = LinkState.Closed;
             LastError = new ModuleError(ModuleErrorCode.None);
@@ -39,12 +29,6 @@ namespace SharpLib
         /// </summary>
         public bool Open()
         {
-            if (_state != LinkState.Closed)
-            {
-                LastError = new ModuleError(ModuleErrorCode.AlreadyOpen);
-                return false;
-            }
-
             LastError = new ModuleError(ModuleErrorCode.None);
             _state = LinkState.Opening;
             _state = OnOpen() ? LinkState.Opened : LinkState.Closed;
@@ -56,12 +40,6 @@ namespace SharpLib
         /// </summary>
         public bool Close()
         {
-            if (_state == LinkState.Closed)
-            {
-                LastError = new ModuleError(ModuleErrorCode.NotOpened);
-                return false;
-            }
-
             _state = LinkState.Closing;
             bool ret = OnClose();
             _state = LinkState.Closed;
@@ -69,11 +47,7 @@ namespace SharpLib
         }
 
         // Отправка пакета и прием ответа, null при ошибке (в LastError)
-        public virtual byte[] SendPacketGetAnswer(MsrvSubpacket subPacket, byte cmdAdr, int cmdNumber, byte[] cmdData, int timeoutMsOverride = 0)
-        {
-            LastError = new ModuleError(ModuleErrorCode.Exception, String.Format("{0}: обмен пакетами не поддерживается", GetLinkName()));
-            return null;
-        }
+        public abstract byte[] SendPacketGetAnswer(MsrvSubpacket subPacket, byte cmdAdr, int cmdNumber, byte[] cmdData, int timeoutMsOverride = 0);
 
         protected abstract string GetLinkName();
 

@@ -1,4 +1,3 @@
-// Byte array copy helpers.
 using System;
 
 namespace SharpLib

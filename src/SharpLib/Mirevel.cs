@@ -601,7 +601,7 @@ namespace SharpLib
             if (result == ClientLibResult.Ok)
             {
                 // The text ends at the first zero byte. If there is none, all 4096 bytes are used.
-                // Bytes are decoded with the system ANSI code page (Encoding.Default).
+                // Bytes are decoded with the system ANSI code page (code page 0).
                 int index;
                 for (index = 0; index < info.Length; index++)
                 {
@@ -609,7 +609,7 @@ namespace SharpLib
                 }
                 if (index > 0)
                 {
-                    _info = System.Text.Encoding.Default.GetString(info, 0, index);
+                    _info = System.Text.Encoding.GetEncoding(0).GetString(info, 0, index);
                 }
                 else
                 {
@@ -739,7 +739,7 @@ namespace SharpLib
                     }
                     if (index > 0)
                     {
-                        string errorText = System.Text.Encoding.Default.GetString(error, 0, index);
+                        string errorText = System.Text.Encoding.GetEncoding(0).GetString(error, 0, index);
                         LastError = new ModuleError(ModuleErrorCode.Exception, errorText);
                     }
                     else
@@ -850,7 +850,7 @@ namespace SharpLib
                     }
                     if (index > 0)
                     {
-                        string errorText = System.Text.Encoding.Default.GetString(error, 0, index);
+                        string errorText = System.Text.Encoding.GetEncoding(0).GetString(error, 0, index);
                         LastError = new ModuleError(ModuleErrorCode.Exception, errorText);
                     }
                     else
@@ -889,7 +889,7 @@ namespace SharpLib
             }
             if (index > 0)
             {
-                return System.Text.Encoding.Default.GetString(_eventBuffer, 0, index);
+                return System.Text.Encoding.GetEncoding(0).GetString(_eventBuffer, 0, index);
             }
 
             return ("");

@@ -1,4 +1,3 @@
-// The kernel32 library-loading calls, over NativeLibrary so they work on Windows and Linux alike.
 using System;
 using System.Runtime.InteropServices;
 
@@ -7,7 +6,6 @@ namespace SharpLib
     public static class NativeMethods
     {
         // Коды ошибок Win32
-        private const uint ERROR_INVALID_HANDLE = 6;
         private const uint ERROR_MOD_NOT_FOUND = 126;
         private const uint ERROR_PROC_NOT_FOUND = 127;
 
@@ -21,7 +19,7 @@ namespace SharpLib
         public static IntPtr LoadLibraryEx(string fileName, IntPtr hFile, int flags)
         {
             IntPtr handle;
-            if (string.IsNullOrEmpty(fileName) || !NativeLibrary.TryLoad(fileName, out handle))
+            if (!NativeLibrary.TryLoad(fileName, out handle))
             {
                 _lastError = ERROR_MOD_NOT_FOUND;
                 return IntPtr.Zero;
@@ -32,7 +30,7 @@ namespace SharpLib
         public static IntPtr GetProcAddress(IntPtr hModule, string procName)
         {
             IntPtr address;
-            if (hModule == IntPtr.Zero || !NativeLibrary.TryGetExport(hModule, procName, out address))
+            if (!NativeLibrary.TryGetExport(hModule, procName, out address))
             {
                 _lastError = ERROR_PROC_NOT_FOUND;
                 return IntPtr.Zero;
@@ -42,11 +40,6 @@ namespace SharpLib
 
         public static bool FreeLibrary(IntPtr hModule)
         {
-            if (hModule == IntPtr.Zero)
-            {
-                _lastError = ERROR_INVALID_HANDLE;
-                return false;
-            }
             NativeLibrary.Free(hModule);
             return true;
         }

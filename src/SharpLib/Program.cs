@@ -1,4 +1,3 @@
-// Facts about the running program.
 using System;
 using System.IO;
 using System.Reflection;

@@ -1,4 +1,3 @@
-// Trace log of the modules; lines go to trace.log in the exe folder when EnableFile is set.
 using System;
 using System.IO;
 

@@ -20,12 +20,6 @@ namespace SharpUtils
 {
   internal static class UtilsHelper
   {
-    static UtilsHelper()
-    {
-      // Code page 1251 (GetEventDataAsString) needs the code-pages provider on .NET.
-      Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-    }
-
     /// <summary>
     /// Cuts the array into chunks of Marshal.SizeOf(T) bytes and converts each one at its offset.
     /// Trailing bytes that don't fill a chunk are dropped, so 10 bytes read as int give two items,

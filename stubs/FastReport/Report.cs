@@ -113,9 +113,8 @@ namespace FastReport
             _parameters[name] = value;
         }
 
-        public bool Prepare()
+        public void Prepare()
         {
-            return true;
         }
 
         public void Export(ExportBase export, string fileName)

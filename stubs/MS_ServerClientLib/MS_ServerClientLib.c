@@ -8,6 +8,8 @@
  * MS_ServerClientLib.cfg beside the library. Files: <code>_<id>.xml for int32 id requests,
  * 20.xml, 24.bin, 500_<first word of objectname>.json; the id lists 0, 1 and 14 list the ids of the
  * 2_<id>.xml, 5_<id>.xml and 15_<id>.xml files. Where-strings are not evaluated.
+ * Texts are handed out in the code page the program reads them in: on Windows the system's ANSI
+ * code page, elsewhere UTF-8.
  */
 #define _GNU_SOURCE
 #include <stdarg.h>
@@ -54,6 +56,18 @@ static int Fail(Client *client, int result, const char *format, ...)
     vsnprintf(client->error, sizeof(client->error), format, args);
     va_end(args);
     return result;
+}
+
+// The texts are written in UTF-8.
+static void CopyText(char *buffer, int size, const char *text)
+{
+#ifdef _WIN32
+    WCHAR wide[1024];
+    MultiByteToWideChar(CP_UTF8, 0, text, -1, wide, 1024);
+    WideCharToMultiByte(CP_ACP, 0, wide, -1, buffer, size, NULL, NULL);
+#else
+    snprintf(buffer, size, "%s", text);
+#endif
 }
 
 static int FindDataDir(char *dir, int size)
@@ -135,6 +149,7 @@ static int ReplyIdList(Client *client, int prefix, char *out, int outSize, unsig
     HANDLE find;
     snprintf(pattern, sizeof(pattern), "%s/*.xml", client->dir);
     find = FindFirstFileA(pattern, &data);
+    if (find == INVALID_HANDLE_VALUE && GetLastError() != ERROR_FILE_NOT_FOUND) { return Fail(client, Error, "Папка данных недоступна: %s", client->dir); }
     if (find != INVALID_HANDLE_VALUE)
     {
         do { AddId(data.cFileName, prefix, ids, capacity, &count); } while (FindNextFileA(find, &data));
@@ -193,7 +208,7 @@ MSC_API(int) msc_Finalize(void)
 
 MSC_API(int) msc_GetInfo(char *buffer, int size)
 {
-    snprintf(buffer, size, "MS_ServerClientLib (заменитель: ответы из папки данных, без сервера)");
+    CopyText(buffer, size, "MS_ServerClientLib (заменитель: ответы из папки данных, без сервера)");
     return Ok;
 }
 
@@ -277,7 +292,7 @@ MSC_API(int) msc_GetLastError(int hClient, char *buffer, int size)
 {
     Client *client = GetClient(hClient);
     if (client == NULL) { return InvalidHandle; }
-    snprintf(buffer, size, "%s", client->error);
+    CopyText(buffer, size, client->error);
     return Ok;
 }
 

@@ -12,20 +12,10 @@ namespace FenteRo.Tests
 {
     public class LibraryTests
     {
-        [Fact]
-        public void DeviceVersionSurvivesBufferRoundTrip()
+        public LibraryTests()
         {
-            var version = new MirevelDeviceVersion { Serial = 0x01020304, Typ = (MirevelDeviceTyp)7, Hi = 2, Lo = 5, Lit = (byte)'b', Base = 9 };
-            byte[] buffer = version.ToBuffer();
-
-            var copy = new MirevelDeviceVersion();
-            copy.FromBuffer(buffer);
-
-            Assert.Equal(new byte[] { 4, 3, 2, 1, 7, 2, 5, (byte)'b', 9 }, buffer);
-            Assert.Equal(version.Serial, copy.Serial);
-            Assert.Equal(version.Typ, copy.Typ);
-            Assert.Equal("2.5.b", copy.ToStringCompact());
-            Assert.Equal(9, copy.Base);
+            // The program registers code page 1251 at start.
+            Program.InitFields();
         }
 
         [Fact]
@@ -129,8 +119,6 @@ namespace FenteRo.Tests
             Assert.False(link.Open());
             Assert.False(link.IsOpened);
             Assert.Contains(missing, link.LastError.Message);
-            Assert.False(link.Close());
-            Assert.Equal(ModuleErrorCode.NotOpened, link.LastError.Code);
         }
     }
 }

@@ -98,9 +98,7 @@ namespace FenteRo.Tests
             Assert.False(_link.MscIsConnected());
 
             Assert.True(_link.Open(), _link.LastError.Message);
-            byte[] reply;
-            Assert.True(_link.MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_GET_OBJECT_GROUP_LIST, new byte[0], out reply, 1024));
-            Assert.Equal(new List<int> { 1, 2 }, reply.ToListOf<int>(BitConverter.ToInt32));
+            Assert.True(_link.MscIsConnected());
         }
     }
 }

@@ -99,9 +99,11 @@ namespace Mirevel.Pcn
         CommandComplete,
         EventAlarmLink,
         NormalLink,
-        IOError_Add,
-        IOError_Delete,
-        IOError_AddContinue
+        // Chosen: no report or enum uses 50-52 as a type-2 subtype (22-24 would collide with
+        // the tech-mode codes 23/24).
+        IOError_Add = 50,
+        IOError_Delete = 51,
+        IOError_AddContinue = 52
     }
 
     public enum EventInformation
