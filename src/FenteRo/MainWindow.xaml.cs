@@ -1550,9 +1550,9 @@ namespace FenteRo
         }
         private void Window_Closed(object sender, EventArgs e)
         {
+            // window_Closing has already stored the configuration.
             if (_mscService.IsOpened)
                 _mscService.Close();
-            _config.Store();
         }
         public void UpdateToolBarInfo()
         {

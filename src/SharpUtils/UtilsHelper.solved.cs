@@ -158,12 +158,7 @@ namespace SharpUtils
     /// </summary>
     public static IEnumerable<T> DistinctByEx<T, K>(this IEnumerable<T> source, Func<T, K> keySelector)
     {
-      var keys = new HashSet<K>();
-      foreach (var item in source)
-      {
-        if (keys.Add(keySelector(item)))
-          yield return item;
-      }
+      return source.DistinctBy(keySelector);
     }
 
     /// <summary>
