@@ -1293,7 +1293,8 @@ namespace FenteRo
                 return true;
             }
             XDocument cliListXml = GetObjectClientList(nObjectID);
-            clientList.Clear();
+            // A new collection is filled, so the one cached for another object is left as it is.
+            clientList = new ObservableCollection<ListNode>();
             if (cliListXml == null)
                 return false;
 
@@ -1338,7 +1339,7 @@ namespace FenteRo
                 return true;
             }
             XDocument schedListXml = GetObjectScheduleList(nObjectID);
-            scheduleList.Clear();
+            scheduleList = new ObservableCollection<ListNode>();
             if (schedListXml == null)
                 return false;
 
@@ -1412,11 +1413,11 @@ namespace FenteRo
             }
             XDocument sensorListXml = GetObjectSensorList(nObjectID);
             // Unlike the client and schedule lists, a failed sensor request returns before
-            // clearing, so the caller's previous items stay in place.
+            // taking a new list, so the caller's previous items stay in place.
             if (sensorListXml == null)
                 return false;
 
-            sensorList.Clear();
+            sensorList = new ObservableCollection<ListNode>();
 
             IEnumerable<XElement> sensorXmlNodes = sensorListXml.Element("sensorlist").Elements();
             if (sensorXmlNodes == null)
@@ -1689,9 +1690,9 @@ namespace FenteRo
 
             splash.Show(true);
 
-            // A page that fails to initialise is reported and gets no tab. Later pages are still
-            // added.
-            foreach (var p in _pageList)
+            // A page that fails to initialise is reported, gets no tab and leaves the page list,
+            // so tab indices stay aligned with _pageList. Later pages are still added.
+            foreach (var p in _pageList.ToArray())
             {
                 try
                 {
@@ -1705,6 +1706,7 @@ namespace FenteRo
                 catch (Exception ex)
                 {
                     MessageBox.Show(ex.Source + " - " + ex.Message + " [" + ex.StackTrace + "]", "Ошибка");
+                    _pageList.Remove(p);
                 }
 
             }

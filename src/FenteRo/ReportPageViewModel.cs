@@ -1270,12 +1270,13 @@ namespace FenteRo
             {
                 if (_filterType != value)
                 {
+                    int nOldFilterType = _filterType;
                     _filterType = value;
                     // Changing the filter type clears the number filter, then rebuilds the type
                     // list and the tree for the new kind of items.
                     _filter = "";
                     UpdateObjectTypeList();
-                    UpdateObjectTree();
+                    UpdateObjectTree(nOldFilterType);
                     OnPropertyChanged("FilterType");
                     OnPropertyChanged("ObjectType");
                     OnPropertyChanged("Filter");
@@ -1784,9 +1785,11 @@ namespace FenteRo
             if (_filterType == (int)AlmeviaObjectFilter.FilterByGroup)
             {
                 // Checked objects are remembered before the rebuild and re-checked afterwards by
-                // id. Objects missing from the new tree lose their check.
+                // id. Objects missing from the new tree lose their check. After a change of the
+                // filter type the old tree holds other items, whose ids are not taken over.
                 ObservableCollection<TreeNode> selectedObjectList = new ObservableCollection<TreeNode>();
-                GetSelectedObjectNodes(null, ref selectedObjectList);
+                if (prevFilterType == -1 || prevFilterType == _filterType)
+                    GetSelectedObjectNodes(null, ref selectedObjectList);
                 bool bRecoverChecked = _reports[_selectedReport].IsObjectMultiSelection;
                 // Recovery by the helper is turned off when something is already checked and the
                 // filter type has not changed. The manual re-check below covers that case.

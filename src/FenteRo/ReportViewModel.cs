@@ -377,10 +377,13 @@ public abstract class ReportViewModel : ViewModelBase
 		}
 
 		// The subclass fills the rows and may change the report; on failure the columns built
-		// above are removed so a half-built table is not returned.
+		// above are removed so a half-built table is not returned, the saved sort that names them
+		// is dropped and the report is released.
 		if (OnDoReport(propertyObject, bPreview, ref fastReport, ref dataTable) == false)
 		{
 			dataTable.Columns.Clear();
+			propertyObject._sortList.Clear();
+			fastReport.Dispose();
 			return false;
 		}
 
@@ -559,6 +562,12 @@ public abstract class ReportViewModel : ViewModelBase
 				if (fullWidth * 10 > page1.PaperWidth - page1.LeftMargin - page1.RightMargin)
 					page1.PaperWidth = (float)(fullWidth * 10) + page1.LeftMargin + page1.RightMargin;
 			}
+		}
+		else
+		{
+			// A custom template fills no Field columns, so a sort kept from another report is
+			// dropped.
+			propertyObject._sortList.Clear();
 		}
 
 		if (!bPreview)
@@ -835,9 +844,17 @@ public abstract class ReportViewModel : ViewModelBase
 		string[] tpls = Directory.GetFiles(".", _id + "_*.ptpl");
 		foreach (string filename in tpls)
 		{
-			// A malformed template file throws here and stops listing the remaining ones,
-			// including from the constructor.
-			XDocument doc = XDocument.Load(filename);
+			// A malformed or half-written template file is skipped, so the remaining ones are
+			// still listed.
+			XDocument doc;
+			try
+			{
+				doc = XDocument.Load(filename);
+			}
+			catch (System.Exception)
+			{
+				continue;
+			}
 			bool localSaveObjects = false;
 			// Templates written without the saveobjects attribute load as not saving objects.
 			try

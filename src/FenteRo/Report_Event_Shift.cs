@@ -230,14 +230,16 @@ namespace FenteRo
 					case 196699:
 					case 196700:
 						// When a start event arrives and a group of two or more is waiting, that
-						// group is flushed. With only a start event held, the newer start replaces
-						// it, so a group always begins at the latest start event.
+						// group is flushed and the new start event begins the next group. With
+						// only a start event held, the newer start replaces it, so a group always
+						// begins at the latest start event.
 						if (evList.Count >= 2)
 						{
 							TimeSpan timeInterval = evList[1].CreateDateTime - evList[0].CreateDateTime;
 							if (timeInterval.TotalMinutes < 20)
 								BuildDataSetByEventList(propertyObject, eventTypes, evList, objectTree, ref dataTable);
 							evList.Clear();			//сбрасываем список событий
+							evList.Add((AlmeviaDataEvent)ev.Clone());
 						}
 						else if (evList.Count == 0)
 						{

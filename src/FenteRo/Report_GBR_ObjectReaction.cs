@@ -212,7 +212,7 @@ namespace FenteRo
                     case 0x3005b:
                     case 0x3005c:
                         // An alarm arriving after actions have been collected closes the current
-                        // list. The arriving alarm itself is not kept.
+                        // list. The arriving alarm starts the next one.
                         if (eventList.Count >= 2)
                         {
                             TimeSpan alarmSpan = eventList[1].CreateDateTime - eventList[0].CreateDateTime;
@@ -221,6 +221,7 @@ namespace FenteRo
                                 BuildDataSetByEventList(propertyObject, eventTypes, eventList, ref dataTable);
                             }
                             eventList.Clear();
+                            eventList.Add((AlmeviaDataEvent)currentEvent.Clone());
                             break;
                         }
                         if (eventList.Count == 0)

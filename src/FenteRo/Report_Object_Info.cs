@@ -433,8 +433,10 @@ namespace FenteRo
                                 // No icon is drawn when no zone matches the record's number.
                                 if (alarmName.Length > 0)
                                 {
-                                    System.Drawing.Icon alarmImage = (System.Drawing.Icon)FenteRo.Properties.Resources.ResourceManager.GetObject(alarmName);
-                                    g.DrawIcon(alarmImage, x, y);
+                                    using (System.Drawing.Icon alarmImage = (System.Drawing.Icon)FenteRo.Properties.Resources.ResourceManager.GetObject(alarmName))
+                                    {
+                                        g.DrawIcon(alarmImage, x, y);
+                                    }
                                 }
                             }
                         }
@@ -445,6 +447,7 @@ namespace FenteRo
                             imageTmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                             toByteArray = ms.ToArray();
                         }
+                        imageTmp.Dispose();
 
                         tableImages.Rows.Add(UtilsHelper.ElementValueByNameAttribute(image, "Number"), UtilsHelper.ElementValueByNameAttribute(image, "Name"), toByteArray);
                     }

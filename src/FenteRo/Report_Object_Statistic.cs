@@ -204,11 +204,12 @@ namespace FenteRo
                             }
                         }
 
+                        // The previous site is flushed once: until a site with its configuration
+                        // is taken, no site is held.
+                        nObjectID = -1;
                         xml = propertyObject.GetObjectXmlByID(nObjID);
-                        // When the site configuration is missing, the counters and nObjectID are
-                        // not reset. The site's events still fall through to the counting below
-                        // and add to the previous site's totals, and the flush repeats only once a
-                        // later id has its configuration.
+                        // When the site configuration is missing, the site's events are skipped
+                        // and add to no site's totals.
                         if (xml == null) continue;
 
                         XElement eObject = xml.Element("objectlist").Element("object");

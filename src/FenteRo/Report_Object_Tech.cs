@@ -192,8 +192,8 @@ namespace FenteRo
 						}
 
 						Xml = propertyObject.GetObjectXmlByID(nObjectID);
-						// If Xml is null, Type, Name and Address keep the previous object's
-						// values.
+						// If Xml is null, Type, Name and Address are left blank, as when the
+						// description cannot be read.
 						if (Xml != null)
 						{
 							try
@@ -213,6 +213,12 @@ namespace FenteRo
 								Name = " ";
 								Address = " ";
 							}
+						}
+						else
+						{
+							Type = " ";
+							Name = " ";
+							Address = " ";
 						}
 
 						nActivationMode = -1;

@@ -37,9 +37,9 @@ namespace FenteRo
         public override bool OnDoReport(ReportPageViewModel propertyObject, bool bPreview, ref FastReport.Report fastReport, ref DataTable dataTable)
         {
             string subquery=""; 
-            // The object filter is written against the alias so, which only exists for objects
-            // that have service requests.
-            subquery += propertyObject.GeObjectWhereString("so.object_id");
+            // The object filter is written against the object table itself, so selected objects
+            // without service requests stay in the report.
+            subquery += propertyObject.GeObjectWhereString("o.object_id");
             // Counts are pre-aggregated per object in derived tables before joining, so an object
             // with several services and several requests gives one row rather than their product.
             // Objects with no match in either table still appear, with null counts.

@@ -408,18 +408,18 @@ namespace SharpLib
         private delegate ClientLibResult dll_ReadEventDelegate(int hClient, byte[] szBuffer, int nBufferSize);
         
         // Создаем экземпляры делегатов
-        private static dll_InitializeDelegate dll_Initialize = null;
-        private static dll_GetInfoDelegate dll_GetInfo = null;
-        private static dll_CreateDelegate dll_Create = null;
-        private static dll_FinalizeDelegate dll_Finalize = null;
-        private static dll_OpenDelegate dll_Open = null;
-        private static dll_CloseDelegate dll_Close = null;
-        private static dll_IsConnectedDelegate dll_IsConnected = null;
-        private static dll_IOCtrlDelegate dll_IOCtrl = null;
-        private static dll_GetLastErrorDelegate dll_GetLastError = null;
+        private dll_InitializeDelegate dll_Initialize = null;
+        private dll_GetInfoDelegate dll_GetInfo = null;
+        private dll_CreateDelegate dll_Create = null;
+        private dll_FinalizeDelegate dll_Finalize = null;
+        private dll_OpenDelegate dll_Open = null;
+        private dll_CloseDelegate dll_Close = null;
+        private dll_IsConnectedDelegate dll_IsConnected = null;
+        private dll_IOCtrlDelegate dll_IOCtrl = null;
+        private dll_GetLastErrorDelegate dll_GetLastError = null;
 
         // Чтение событий
-        private static dll_ReadEventDelegate dll_ReadEvent = null;
+        private dll_ReadEventDelegate dll_ReadEvent = null;
         #endregion
         
         #region Библиотека Msc
@@ -822,8 +822,9 @@ namespace SharpLib
             {
                 case ClientLibResult.Ok:
                     // A reply that exactly fills the buffer may have been cut off, so it is
-                    // treated as an error rather than returned.
-                    if (outBytes == out_data.Length)
+                    // treated as an error rather than returned. A call with no output buffer
+                    // expects no reply.
+                    if (outBytes == out_data.Length && out_data.Length > 0)
                     {
                         LastError = new ModuleError(ModuleErrorCode.Exception, "Ошибка работы с ПЦН, переполнение выходного буфера");
                         return false;
@@ -867,8 +868,9 @@ namespace SharpLib
         // Прочитать событие
         public string MscReadEvent()
         {
-            // Returns an empty string before the library is loaded.
-            if (dll_ReadEvent == null)
+            // Returns an empty string while the library is not loaded, also after Close has
+            // freed it.
+            if (_hClient == -1)
             {
                 return ("");
             }

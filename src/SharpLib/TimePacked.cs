@@ -124,8 +124,8 @@ namespace SharpLib
         private UInt32 Pack(int year, int month, int day, int hour, int min, int sec)
         {
             // Год может быть как двухзначным так и полным
-            if (year > 2000) { year -= 2000; }
-            // Only years above 2000 are shifted down. The mask then keeps the low 6 bits, so any
+            if (year >= 2000) { year -= 2000; }
+            // Only full years from 2000 are shifted down. The mask then keeps the low 6 bits, so any
             // year past 63 wraps rather than failing.
             year &= 0x3F;
 
@@ -204,8 +204,9 @@ namespace SharpLib
         public DateTime ToDateTime()
         {
             // The DateTime constructor throws ArgumentOutOfRangeException for a day that doesn't
-            // exist in the month, such as 31 in April. Validate does not catch that case.
-            return new DateTime(Year + 2000, Month, Day, Hour, Min, Sec, Msec);
+            // exist in the month, such as 31 in April. Validate does not catch that case. A full
+            // year, as FromDateTime keeps it, is taken as it is.
+            return new DateTime(Year >= 2000 ? Year : Year + 2000, Month, Day, Hour, Min, Sec, Msec);
         }
 
         static public DateTime ToDateTime(UInt32 value)

@@ -55,6 +55,7 @@ namespace FenteRo.Tests
                 File.WriteAllText("ObjectGuard_1.ptpl", "<template name=\"Утро\" saveobjects=\"True\"/>");
                 File.WriteAllText("ObjectGuard_2.ptpl", "<template name=\"Вечер\"/>");
                 File.WriteAllText("ObjectTech_1.ptpl", "<template name=\"Чужой\"/>");
+                File.WriteAllText("ObjectGuard_3.ptpl", "<template name=\"Обры");
 
                 var report = new Report_Object_Guard();
                 var templates = report.TemplateList.OrderBy(x => x.Guid).ToList();

@@ -111,6 +111,25 @@ namespace FenteRo.Tests
         }
 
         [Fact]
+        public void RecordsKeepTheirEventDataTimeAndFlags()
+        {
+            var record = MsrvRecordEvent.Generate((MirevelDeviceTyp)1, 7, 3, 1, (MsrvEventTyp)2, 5);
+            var time = new DateTime(2026, 12, 18, 10, 20, 30);
+            record.TimeStamp = TimePacked.FromDateTime(time);
+            Assert.Equal(time, record.TimeStamp.ToDateTime());
+
+            byte[] buffer = record.Buffer;
+            Assert.Equal(18 + MsrvAtomicEvent.TOTAL_SIZE, buffer.Length);
+            var read = new MsrvRecordEvent { Buffer = buffer };
+            Assert.Equal(time, read.TimeStamp.ToDateTime());
+            Assert.Equal(1, read.Event.Len);
+            Assert.Equal(5, read.Event.Data8);
+
+            var info = new MsrvRecordGpsTrackInfo { Valid = true, Detect = true };
+            Assert.Equal(5, info.Value);
+        }
+
+        [Fact]
         public void LinkStaysClosedWhenClientLibraryIsMissing()
         {
             string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "MS_ServerClientLib.dll");

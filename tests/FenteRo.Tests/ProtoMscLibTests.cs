@@ -46,6 +46,7 @@ namespace FenteRo.Tests
         {
             Assert.True(_link.Open(), _link.LastError.Message);
             Assert.True(_link.IsOpened);
+            new ProtoMscLib(false);
             Assert.True(_link.MscIsConnected());
 
             byte[] reply;
@@ -96,6 +97,7 @@ namespace FenteRo.Tests
             Assert.True(_link.Close());
             Assert.False(_link.IsOpened);
             Assert.False(_link.MscIsConnected());
+            Assert.Equal("", _link.MscReadEvent());
 
             Assert.True(_link.Open(), _link.LastError.Message);
             Assert.True(_link.MscIsConnected());

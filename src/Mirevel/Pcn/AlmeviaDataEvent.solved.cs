@@ -172,8 +172,9 @@ namespace Mirevel.Pcn
       // A zero or negative length yields an empty array, so Data is never left null.
       if (dataLength > 0)
       {
-        Data = stream.PopBuffer(dataLength);
-        if (Data == null) return (false);
+        var data = stream.PopBuffer(dataLength);
+        if (data == null) return (false);
+        Data = data;
       }
       else
         Data = new byte[] { };
