@@ -190,7 +190,7 @@ namespace FenteRo
                 new ReportFieldViewModel(10,"Дата/Время оконч.",2.5F,ReportFieldViewModel.FieldType.String,270),
                 new ReportFieldViewModel(11,"Отчет",2.0F,ReportFieldViewModel.FieldType.String,270)
             };
-            _filterType = 0;
+            _filterType = (int)Mirevel.Pcn.AlmeviaObjectFilter.FilterByGroup;
         }
 
         public override bool OnDoReport(ReportPageViewModel propertyObject, bool bPreview, ref FastReport.Report fastReport, ref DataTable dataTable)
@@ -264,7 +264,7 @@ namespace FenteRo
                 new ReportFieldViewModel(10,"Исполнители",3.0F,ReportFieldViewModel.FieldType.String,270),
                 new ReportFieldViewModel(11,"Отчет",2.0F,ReportFieldViewModel.FieldType.String,270)
             };
-            _filterType = 2;
+            _filterType = (int)Mirevel.Pcn.AlmeviaObjectFilter.FilterByContractor;
         }
 
         public override bool OnDoReport(ReportPageViewModel propertyObject, bool bPreview, ref FastReport.Report fastReport, ref DataTable dataTable)
@@ -331,7 +331,7 @@ namespace FenteRo
                 new ReportFieldViewModel(10,"Контрагент",2.0F,ReportFieldViewModel.FieldType.String,270),
                 new ReportFieldViewModel(11,"Отчет",2.0F,ReportFieldViewModel.FieldType.String,270)
             };
-            _filterType = 3;
+            _filterType = (int)Mirevel.Pcn.AlmeviaObjectFilter.FilterByPerson;
         }
 
         public override bool OnDoReport(ReportPageViewModel propertyObject, bool bPreview, ref FastReport.Report fastReport, ref DataTable dataTable)
