@@ -124,7 +124,6 @@ namespace FenteRo
         }
         public void OnSelected()
         {
-            Window parentWindow = Window.GetWindow(this);
             _view.OnSelected();
         }
         public string GetName()

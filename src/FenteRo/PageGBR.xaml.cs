@@ -93,7 +93,6 @@ namespace FenteRo
 
         public void OnSelected()
         {
-            Window wnd = Window.GetWindow(this);
             _view.OnSelected();
         }
 

@@ -119,7 +119,6 @@ namespace FenteRo
 
         public void OnSelected()
         {
-            Window w = Window.GetWindow(this);
             _view.OnSelected();
         }
 
@@ -218,7 +217,6 @@ namespace FenteRo
             {
                 return false;
             }
-            List<Mirevel.Pcn.AlmeviaDataEvent> lstData = new List<Mirevel.Pcn.AlmeviaDataEvent>();
             foreach (JToken rowitem in jReportData)
             {
                 JObject jItem = (JObject)rowitem;
@@ -285,7 +283,6 @@ namespace FenteRo
             {
                 return false;
             }
-            List<Mirevel.Pcn.AlmeviaDataEvent> lstData = new List<Mirevel.Pcn.AlmeviaDataEvent>();
             foreach (JToken rowitem in jReportData)
             {
                 JObject jItem = (JObject)rowitem;
@@ -352,7 +349,6 @@ namespace FenteRo
             {
                 return false;
             }
-            List<Mirevel.Pcn.AlmeviaDataEvent> lstData = new List<Mirevel.Pcn.AlmeviaDataEvent>();
             foreach (JToken rowitem in jReportData)
             {
                 JObject jItem = (JObject)rowitem;

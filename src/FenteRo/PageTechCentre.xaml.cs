@@ -118,8 +118,6 @@ namespace FenteRo
 
         public void OnSelected()
         {
-            Window w = Window.GetWindow(this);
-
             _view.OnSelected();
         }
 

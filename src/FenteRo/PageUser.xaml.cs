@@ -105,9 +105,6 @@ namespace FenteRo
 
         public void OnSelected()
         {
-            // Assigned but not used.
-            Window w = Window.GetWindow(this);
-
             _view.OnSelected();
         }
 
