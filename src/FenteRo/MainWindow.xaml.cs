@@ -848,9 +848,9 @@ namespace FenteRo
         }
         public bool BuildContractorTree(ObservableCollection<ListNode> filterType, bool bSelected, string objectFilter, ref ObservableCollection<TreeNode> contractorGroupList)
         {
-            JArray jSecBars = GetDBObject("Contractor", "contractor_id,id,name", "");
+            JArray jContractors = GetDBObject("Contractor", "contractor_id,id,name", "");
  
-            if (jSecBars == null)
+            if (jContractors == null)
                 return false;
 
             contractorGroupList.Clear();
@@ -860,7 +860,7 @@ namespace FenteRo
             objNode.Id = 0;
             objNode.IsChecked = bSelected;
 
-            foreach (JToken jItem in jSecBars)
+            foreach (JToken jItem in jContractors)
             { 
                 JObject jobject = (JObject)jItem;
                 string strName = jobject["name"].ToString();
@@ -892,9 +892,9 @@ namespace FenteRo
         }
         public bool BuildPersonTree(ObservableCollection<ListNode> filterType, bool bSelected, string objectFilter, ref ObservableCollection<TreeNode> contractorGroupList)
         {
-            JArray jSecBars = GetDBObject("Person", "person_id,id,name", "");
+            JArray jPersons = GetDBObject("Person", "person_id,id,name", "");
 
-            if (jSecBars == null)
+            if (jPersons == null)
                 return false;
 
             contractorGroupList.Clear();
@@ -904,7 +904,7 @@ namespace FenteRo
             objNode.Id = 0;
             objNode.IsChecked = bSelected;
 
-            foreach (JToken jItem in jSecBars)
+            foreach (JToken jItem in jPersons)
             {
                 JObject jobject = (JObject)jItem;
                 string strName = jobject["name"].ToString();
