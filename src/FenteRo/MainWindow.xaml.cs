@@ -1732,15 +1732,15 @@ namespace FenteRo
 
             // The toolbar's overflow area and panel margin are hidden through template part names,
             // if the template has them.
-            DependencyObject dpOverflowGrid = this.toolBar.Template.FindName("OverflowGrid", this.toolBar) as FrameworkElement;
+            FrameworkElement dpOverflowGrid = this.toolBar.Template.FindName("OverflowGrid", this.toolBar) as FrameworkElement;
             if (dpOverflowGrid != null)
             {
-                (dpOverflowGrid as FrameworkElement).Visibility = Visibility.Collapsed;
+                dpOverflowGrid.Visibility = Visibility.Collapsed;
             }
-            DependencyObject dpMainPanelBorder = this.toolBar.Template.FindName("MainPanelBorder", this.toolBar) as FrameworkElement;
+            FrameworkElement dpMainPanelBorder = this.toolBar.Template.FindName("MainPanelBorder", this.toolBar) as FrameworkElement;
             if (dpMainPanelBorder != null)
             {
-                (dpMainPanelBorder as FrameworkElement).Margin = new Thickness(0);
+                dpMainPanelBorder.Margin = new Thickness(0);
             }
 
             // process the command line
