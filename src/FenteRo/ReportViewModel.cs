@@ -602,11 +602,11 @@ public abstract class ReportViewModel : ViewModelBase
 			{
 				fastReport.Show(false, wnd);
 
-				var windowHandle = fastReport.Preview.FindForm();
+				var previewForm = fastReport.Preview.FindForm();
 
 				// The form is taken from the preview after a non-modal Show returned, to open it
 				// maximized.
-				windowHandle.WindowState = windowHandle.WindowState | FormWindowState.Maximized;
+				previewForm.WindowState = previewForm.WindowState | FormWindowState.Maximized;
 			}
 		}
 		else
