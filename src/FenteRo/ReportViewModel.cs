@@ -580,7 +580,7 @@ public abstract class ReportViewModel : ViewModelBase
 			fastReport.SetParameterValue("UserType", propertyObject.GetCurrentUserType());
 			fastReport.SetParameterValue("Shift", propertyObject.GetCurrentShift());
 			
-			var wnd = new WindowWrapper(0);
+			var wnd = new WindowWrapper(IntPtr.Zero);
 
 			if (strOutFileName.Length > 0)
 			{
