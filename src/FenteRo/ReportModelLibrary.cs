@@ -15,10 +15,10 @@ namespace FenteRo
     public class ReportFieldObject
     {
         public string _name;
+        public int _width;
         /// <summary>
         /// Set to true by the constructor, so new fields start as included.
         /// </summary>
-        public int _width;
         public bool _selected;
 
         public ReportFieldObject(string name, int width)
