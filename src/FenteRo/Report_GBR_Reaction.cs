@@ -53,10 +53,10 @@ namespace FenteRo
             {
                 String strUserEventName = "";
                 String strUserEventData = "";
-                int nObjectId = (int)evt.ObjectId;
-                int nDeviceNumber = (int)evt.DeviceNumber;
-                int nObjectNumber = (int)evt.ObjectNumber;
-                int nSensorNumber = (int)evt.SensorNumber;
+                int nObjectId = evt.ObjectId;
+                int nDeviceNumber = evt.DeviceNumber;
+                int nObjectNumber = evt.ObjectNumber;
+                int nSensorNumber = evt.SensorNumber;
                 if (evt.Data.Length > 0)
                 {
                     SharpUtils.UtilsHelper.GetEventDataAsString(evt);
@@ -64,12 +64,11 @@ namespace FenteRo
                 // Type and subtype are packed into one code. For example, Typ 2 and SubTyp 27 give
                 // 2*65536+27 = 131099, the code listed as "Свободен" in the constructor.
                 GetEventName((int)(evt.Typ) * 65536 + evt.SubTyp, ref strUserEventName, ref strUserEventData);
-                String strObjectName = propertyObject.GetObjectNameByID(nObjectId);
-                DateTime dtCreate = (DateTime)evt.CreateDateTime;
+                DateTime dtCreate = evt.CreateDateTime;
                 // The delivery time is receipt minus creation. Created at 10:00:00 and received at
                 // 10:01:30 gives "00:01:30" with the "c" format. If receipt is earlier than
                 // creation, the result starts with "-".
-                TimeSpan diff = (DateTime)evt.ReceiveDateTime - dtCreate;
+                TimeSpan diff = evt.ReceiveDateTime - dtCreate;
                 // Rows.Add with an array fills columns by position, so these values follow the
                 // order of the fields declared in the constructor. Info lands under
                 // "Пользователь", and the formatted gap is stored as text.
