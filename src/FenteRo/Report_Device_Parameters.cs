@@ -386,7 +386,7 @@ namespace FenteRo
             }
 
             // Period type 0 means "current". Any other value gives the history listing.
-            if ((int)propertyObject.GetReportPeriodType() != 0)
+            if (propertyObject.GetReportPeriodType() != ReportPageViewModel.ReportPeriodType.Current)
             {
                 xdocInfo = propertyObject._serviceHelper.GetDeviceSignalByFilter(propertyObject.GetDeviceSignalWhereString());
                 if (xdocInfo == null)
