@@ -112,15 +112,15 @@ namespace FenteRo
 
 					switch (nSubTyp)
 					{
-						case 13:
-						case 31:
+						case (int)EventSubTyp.GUARD_ARMED:
+						case (int)EventSubTyp.GUARD_PART_ARMED:
 							if (!_events[0].IsSelected)
 								continue;
 							eventName = "На охране";
 							break;
 
-						case 14:
-						case 25:
+						case (int)EventSubTyp.GUARD_DISARMED:
+						case (int)EventSubTyp.INTERRUPT_ARM:
 							if (!_events[1].IsSelected)
 								continue;
 							eventName = "Снят с охраны";
