@@ -103,7 +103,7 @@ namespace FenteRo
 					{
 						ObservableCollection<ListNode> Nodes = new ObservableCollection<ListNode>();
 						propertyObject._serviceHelper.BuildObjectClientList(nObjectID, ref Nodes);
-						var EmployeeReference = Nodes.Where(x => x.Id == (int)nKeyNumber).FirstOrDefault();
+						var EmployeeReference = Nodes.Where(x => x.Id == nKeyNumber).FirstOrDefault();
 						if (EmployeeReference != null)
 						{
 							employee = EmployeeReference.Text;
@@ -162,7 +162,7 @@ namespace FenteRo
 					{
 						ObservableCollection<ListNode> EmployeeNodes = new ObservableCollection<ListNode>();
 						propertyObject._serviceHelper.BuildObjectClientList(item.Id, ref EmployeeNodes);
-						var EmployeeReference = EmployeeNodes.Where(x => x.Id == (int)nKeyNumber).FirstOrDefault();
+						var EmployeeReference = EmployeeNodes.Where(x => x.Id == nKeyNumber).FirstOrDefault();
 						if (EmployeeReference != null)
 						{
 							employee = EmployeeReference.Text;
