@@ -232,16 +232,16 @@ namespace FenteRo
 					// deactivates.
 					switch (nSubTyp)
 					{
-						case 23:
+						case AlmeviaEventSubtypeEnum.EST_ALMEVIA_OBJ_TREE_EVENT_SetTechMode:
 							techMode = 1;
 							break;
-						case 24:
+						case AlmeviaEventSubtypeEnum.EST_ALMEVIA_OBJ_TREE_EVENT_ResetTechMode:
 							techMode = 0;
 							break;
-						case 34:
+						case AlmeviaEventSubtypeEnum.EST_ALMEVIA_OBJ_TREE_EVENT_ObjectDeactivated:
 							activationMode = 0;
 							break;
-						case 35:
+						case AlmeviaEventSubtypeEnum.EST_ALMEVIA_OBJ_TREE_EVENT_ObjectActivated:
 							activationMode = 1;
 							break;
 					}
