@@ -262,7 +262,7 @@ namespace FenteRo
                         case 44: // Тревога не подтверждена
                             nUnconrimedAlarms++;
                             continue;
-                        case 15:
+                        case (int)EventObject.AlarmSchedule:
                         case 25:
                         case 26:
                             nScheduleAlarms++;
