@@ -158,9 +158,9 @@ namespace FenteRo
             ObjectInfo      objectInfo  = null;
             string          strName = "";
             string          strAddress = "";
-            int             numOfSuspicious = 0;
-            int             numOfFalseAlarms = 0;
-            int             numOfAlarm = 0;
+            int             numOfPassed = 0;
+            int             numOfFailed = 0;
+            int             numOfNotPerformed = 0;
             
             propertyObject.NumOfIOErrorsReset();
 
@@ -427,7 +427,7 @@ namespace FenteRo
                         if (_events[2].IsSelected)
                         {
                             dataTable.Rows.Add(new Object[] { oi.strName, propertyObject.GetObjectNumberByID(oi.nObjectID), oi.strAddress, "Проверка не выполнялась", di.dtDay.ToString("dd.MM.yyyy"), null, " " });
-                            numOfAlarm++;
+                            numOfNotPerformed++;
                         }
                     }
                     else
@@ -437,10 +437,8 @@ namespace FenteRo
                             dataTable.Rows.Add(new Object[] { oi.strName, propertyObject.GetObjectNumberByID(oi.nObjectID), oi.strAddress, si.strState, si.dtTime.ToString("dd.MM.yyyy HH:mm:ss"),
                             si.nSensorNumber >=0 ? (int?)si.nSensorNumber : null, propertyObject.GetObjectSensorName(oi.nObjectID, si.nSensorNumber) });
 
-                            // Any state other than "Проверка выполнена" counts as failed. The
-                            // counter names do not match their meaning; numOfSuspicious holds
-                            // passed checks.
-                            if (si.strState == "Проверка выполнена") numOfSuspicious++; else numOfFalseAlarms++;
+                            // Any state other than "Проверка выполнена" counts as failed.
+                            if (si.strState == "Проверка выполнена") numOfPassed++; else numOfFailed++;
                         }
                     }                    
                 }
@@ -449,9 +447,9 @@ namespace FenteRo
             // Подводим итоги
             dataTable.Rows.Add(new Object[] { " ", " ", " ", " ", " ", null, " "});
             dataTable.Rows.Add(new Object[] { "ИТОГО", " ", " ", " ", " ", null, " " });
-            dataTable.Rows.Add(new Object[] { " ", " ", " ", "Проверка выполнена:", numOfSuspicious.ToString(), null, " " });
-            dataTable.Rows.Add(new Object[] { " ", " ", " ", "Проверка не выполнена:", numOfFalseAlarms.ToString(), null, " " });
-            dataTable.Rows.Add(new Object[] { " ", " ", " ", "Проверка не выполнялась:", numOfAlarm.ToString(), null, " " });
+            dataTable.Rows.Add(new Object[] { " ", " ", " ", "Проверка выполнена:", numOfPassed.ToString(), null, " " });
+            dataTable.Rows.Add(new Object[] { " ", " ", " ", "Проверка не выполнена:", numOfFailed.ToString(), null, " " });
+            dataTable.Rows.Add(new Object[] { " ", " ", " ", "Проверка не выполнялась:", numOfNotPerformed.ToString(), null, " " });
             
             propertyObject.NumOfIOErrorsReport();
             
