@@ -31,7 +31,7 @@ namespace FenteRo
                 new ReportFieldViewModel(9, "Заявок в статусе \"Исполненные\"", 3.0f, ReportFieldViewModel.FieldType.String, 270),
                 new ReportFieldViewModel(10, "Заявок в статусе \"Закрытые\"", 3.0f, ReportFieldViewModel.FieldType.String, 270)
             };
-            _filterType = 0;
+            _filterType = (int)AlmeviaObjectFilter.FilterByGroup;
         }
 
         public override bool OnDoReport(ReportPageViewModel propertyObject, bool bPreview, ref FastReport.Report fastReport, ref DataTable dataTable)
