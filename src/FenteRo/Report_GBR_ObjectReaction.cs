@@ -51,9 +51,9 @@ namespace FenteRo
             // Callers pass only lists of at least two events, the alarm first and the team's
             // actions after it, so indexing the first element is safe here.
             DateTime createDateTime = eventList[0].CreateDateTime;
-            // When the alarm's create time has year 0x7d0, its receive time becomes the send time,
+            // When the alarm's create time has year 2000, its receive time becomes the send time,
             // and the arrive duration below becomes zero.
-            if (createDateTime.Year == 0x7d0)
+            if (createDateTime.Year == 2000)
             {
                 createDateTime = eventList[0].ReceiveDateTime;
             }
