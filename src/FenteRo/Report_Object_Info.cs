@@ -7,7 +7,6 @@ using System.Linq;
 using System.Xml.Linq;
 
 using System.Data;
-using System.Collections.ObjectModel;
 using SharpLib;
 using SharpUtils;
 using System.Windows.Forms;
