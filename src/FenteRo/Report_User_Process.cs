@@ -138,10 +138,7 @@ namespace FenteRo
                                             { }
                                             if (alarmEvent != null)
                                             {
-                                                string evType = alarmEvent._type;
-                                                string evSubtype = alarmEvent._subtype;
-
-                                                alarmName = evSubtype;
+                                                alarmName = alarmEvent._subtype;
                                             }
                                             else
                                             {
