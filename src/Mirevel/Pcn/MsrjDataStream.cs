@@ -218,10 +218,7 @@ namespace Mirevel.Pcn
     public byte[] PopBuffer(int size)
     {
       // Returns null, with no success flag, when fewer than size bytes remain.
-      var buff = PopCustom(size);
-      if (buff == null)
-        return (null);
-      return (buff);
+      return PopCustom(size);
     }
     #endregion
 
