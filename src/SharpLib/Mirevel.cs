@@ -473,7 +473,7 @@ namespace SharpLib
                 byte[] in_data = null;
                 // IOCtrl code 7 sends the request and waits for the answer. The answer buffer is
                 // 4096 bytes, and an answer that fills it completely is rejected as overflow.
-                if (MscIoCtrl(7, out_data.ToArray(), out in_data, 4096))
+                if (MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_SEND_DEVICE_COMMAND, out_data.ToArray(), out in_data, 4096))
                 {
                     //////////////
                     // Делаем безопасное снятие байта кода результата
@@ -706,7 +706,7 @@ namespace SharpLib
                 buffer.Add((byte)0);
                 buffer.Add((byte)0);
                 byte[] dummy = null;
-                MscIoCtrl(19, buffer.ToArray(), out dummy, 0);
+                MscIoCtrl((int)ClientLibIoctrl.CLIENT_LIB_IOCTRL_SET_CLI_TYPE, buffer.ToArray(), out dummy, 0);
             }
 
             // Соединяемся с ПЦН
