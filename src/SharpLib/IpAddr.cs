@@ -48,7 +48,7 @@ namespace SharpLib
                 int c = strs[2].ToIntEx();
                 int d = strs[3].ToIntEx();
 
-                return Pack((int)a, (int)b, (int)c, (int)d);
+                return Pack(a, b, c, d);
             }
             return 0;
 

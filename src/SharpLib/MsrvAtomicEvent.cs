@@ -87,7 +87,7 @@ namespace SharpLib
             
             result.AddByte16(Code, Endianess.Little);
             result.AddByte8((byte)Typ);
-            result.AddByte8((byte)Len);
+            result.AddByte8(Len);
             result.AddBuffer(Data, 0, DATA_SIZE);
 
             return result.Buffer;

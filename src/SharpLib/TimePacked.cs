@@ -252,8 +252,7 @@ namespace SharpLib
             TimePacked tp = Extract(buffer, offset);
             if (tp != null && offset + 6 <= buffer.Length)
             {
-                UInt32 msec = ExtensionBuffer.GetByte16Ex(buffer, offset + 4, Endianess.Big);
-                tp.Msec = (int)msec;
+                tp.Msec = ExtensionBuffer.GetByte16Ex(buffer, offset + 4, Endianess.Big);
                 return tp;
             }
             return null;
