@@ -11,27 +11,27 @@ namespace SharpLib
 	{
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			TextEditFilter value1 = (TextEditFilter)value;
-			String parameter1;
+			TextEditFilter filter = (TextEditFilter)value;
+			String param;
 			// A missing parameter counts as "0"; a parameter that is not a string throws on the
 			// cast.
 			if (parameter == null) 
-				parameter1 = "0";
+				param = "0";
 			else
-				parameter1 = (String)parameter;
+				param = (String)parameter;
 
 			// Any string other than "0" takes the inverted branch. Hidden keeps the element's
 			// layout space, unlike Collapsed.
-			if (parameter1 == "0")
+			if (param == "0")
 			{
-				if (value1 == TextEditFilter.Password)
+				if (filter == TextEditFilter.Password)
 					return System.Windows.Visibility.Hidden;
 				
 				return System.Windows.Visibility.Visible;
 			}
 			else
 			{
-				if (value1 == TextEditFilter.Password)
+				if (filter == TextEditFilter.Password)
 					return System.Windows.Visibility.Visible;
 				
 				return System.Windows.Visibility.Hidden;
