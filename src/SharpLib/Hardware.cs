@@ -312,16 +312,16 @@ namespace SharpLib
             // branches leave the inner loop afterwards.
             if (NativeMethods.SetupDiGetDeviceInterfaceDetail(handle, ref devInterface, ref devDetailWP, (uint)Marshal.SizeOf(devDetailWP), IntPtr.Zero, IntPtr.Zero))
             {
-                string llkk = devDetailWP.DevicePath;
+                string devicePath = devDetailWP.DevicePath;
                 // The match is case-sensitive, so a path with the same IDs in other letter case is
                 // skipped.
-                if (llkk.IndexOf("vid_face&pid_0333") < 0)
+                if (devicePath.IndexOf("vid_face&pid_0333") < 0)
                 {
                     break;
                 }
                 else
                 {
-                    allDevice.Add(llkk);
+                    allDevice.Add(devicePath);
                 }
               break;
             }
