@@ -612,12 +612,12 @@ namespace SharpLib
                             byte id = bl.GetByte8();
                             byte value = bl.GetByte8();
 
-                            if (id == 1)
+                            if (id == (byte)MsrvConfigId.TypClient)
                             {
                                 client = (MsrvConfigIdClient)value;
                                 info += "Client=" + client.ToString();
                             }
-                            else if (id == 2)
+                            else if (id == (byte)MsrvConfigId.NumNetwork)
                             {
                                 network = (MsrvConfigIdNetwork)value;
                                 info += ", Network=" + network.ToString();
@@ -747,12 +747,12 @@ namespace SharpLib
         {
             ByteList cfg = new ByteList();
 
-            cfg.AddByte8(1);
+            cfg.AddByte8((byte)MsrvConfigId.TypClient);
             cfg.AddByte8((byte)_configClient);
 
             if (_configNetwork != MsrvConfigIdNetwork.Unknow)
             {
-                cfg.AddByte8(2);
+                cfg.AddByte8((byte)MsrvConfigId.NumNetwork);
                 cfg.AddByte8((byte)_configNetwork);
             }
 
