@@ -466,8 +466,7 @@ namespace SharpLib
                         case MsrvSubpacket.Auth:
                             if (State == LinkState.Opened || (State == LinkState.Opening) || (State == LinkState.Listen))
                             {
-                                uint key = ExtractKey(packet);
-                                _key = key;
+                                _key = ExtractKey(packet);
                                 SendAuthAck();
                                 State = LinkState.Opened;
                             }
