@@ -958,7 +958,7 @@ namespace SharpLib
                         if ((pk.Data[0] == cmdAdr) && (pk.Data[1] == (byte)cmdNumber))
                         {
                             //Проверяем результат выполнения команды
-                            if (pk.Data[2] != 0)
+                            if (pk.Data[2] != (int)MsrvCommandResult.Ok)
                             {
                                 //Если ошибка - сохраняем её
                                 LastError = new ModuleError(ModuleErrorCode.Exception, MsrvCommand.GetText((MsrvCommandResult)pk.Data[2]));
